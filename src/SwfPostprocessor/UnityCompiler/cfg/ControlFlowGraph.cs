@@ -148,7 +148,7 @@ namespace SwfPostprocessor.UnityCompiler.cfg
 
         /// <summary>
         /// Blocks waiting to be processed; being a stack, the most recently found successor is
-        /// handled first.
+        /// handled first. A block queued twice before it was reached is processed once.
         /// </summary>
         private Stack<BasicBlock> _queue;
 
@@ -156,7 +156,11 @@ namespace SwfPostprocessor.UnityCompiler.cfg
         {
             while (_queue.Count > 0)
             {
-                ProcessBlock(_queue.Pop(), 0);
+                var block = _queue.Pop();
+                if (!_processedBlockList.Contains(block))
+                {
+                    ProcessBlock(block, 0);
+                }
             }
         }
 
@@ -531,7 +535,7 @@ namespace SwfPostprocessor.UnityCompiler.cfg
             // First pass sets each block's own peak: the largest running sum of GetStackDelta over
             // its commands, starting from 0 and skipping non-command items; e.g. deltas +1, +1, -1
             // give sums 1, 2, 1 and MaxStack 2. Because it overwrites MaxStack, repeated calls
-            // start afresh.
+            // start afresh. Length is the offset of the last item, so the loop includes it.
             foreach (var kvp in _indexedBasicBlocks)
             {
                 var block = kvp.Value;
@@ -539,7 +543,7 @@ namespace SwfPostprocessor.UnityCompiler.cfg
                 var currentValue = 0;
                 var maxValue = 0;
 
-                for (var i = block.StartIndex; i < block.StartIndex + block.Length; i++)
+                for (var i = block.StartIndex; i <= block.StartIndex + block.Length; i++)
                 {
                     var cur = _list[i] as Avm2Command;
                     if (cur == null)
