@@ -6,9 +6,11 @@
  */
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.IO.Compression;
 using System.Text;
 using SharpCompress.Compressors.LZMA;
+using SwfLibrary.Abc;
 using SwfLibrary.Types.Header;
 using SwfLibrary.Types.Tags;
 
@@ -23,6 +25,14 @@ namespace SwfLibrary
         /// The compression the movie was read (or last written) with.
         /// </summary>
         public SwfCompression Compression { get; private set; }
+
+        /// <summary>
+        /// The bytecode block of every DoAbc tag, in tag order.
+        /// </summary>
+        public IEnumerable<Abc46> AbcBlocks
+        {
+            get { return Tags.Select(t => t.Body).OfType<DoAbc>().Select(d => d.Abc); }
+        }
 
         public byte Version
         {

@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using SwfLibrary;
 using SwfLibrary.Abc;
-using SwfLibrary.Types.Tags;
 using SwfPostprocessor;
 using SwfPostprocessor.Configuration;
 using Xunit;
@@ -46,7 +45,7 @@ namespace SwfPostprocessor.Tests
 
         public static Abc46 FirstAbc(SwfFormat swf)
         {
-            return swf.Tags.Select(t => t.Body).OfType<DoAbc>().First().Abc;
+            return swf.AbcBlocks.First();
         }
 
         /// <summary>

@@ -12,7 +12,6 @@ using System.Linq;
 using System.Text;
 using SwfLibrary;
 using SwfLibrary.Abc;
-using SwfLibrary.Types.Tags;
 using SwfPostprocessor.UnityCompiler.Assembler;
 using SwfPostprocessor.UnityCompiler.Disassembler;
 using SwfPostprocessor.UnityCompiler.Util;
@@ -25,7 +24,7 @@ namespace SwfPostprocessor.Dissassembler
 
         public void Parse(SwfFormat swf, string classDef, bool emitBodyInfo, bool emitAddressInfo)
         {
-            foreach (var abc in swf.Tags.Select(t => t.Body).OfType<DoAbc>().Select(d => d.Abc))
+            foreach (var abc in swf.AbcBlocks)
             {
                 var bodies = new Dictionary<uint, MethodBodyInfo>();
                 foreach (var body in abc.MethodBodies)

@@ -8,7 +8,6 @@
 using System;
 using System.Linq;
 using SwfLibrary;
-using SwfLibrary.Types.Tags;
 using SwfPostprocessor.UnityCompiler.cfg;
 using SwfPostprocessor.UnityCompiler.Disassembler;
 using SwfPostprocessor.UnityCompiler.InstructionList;
@@ -36,7 +35,7 @@ namespace SwfPostprocessor.UnityCompiler
         public void Compile()
         {
             var hasMops = false;
-            foreach (var abc in _swf.Tags.Select(t => t.Body).OfType<DoAbc>().Select(d => d.Abc))
+            foreach (var abc in _swf.AbcBlocks)
             {
                 foreach (var body in abc.MethodBodies)
                 {

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using SwfLibrary;
-using SwfLibrary.Types.Tags;
 
 namespace SwfPostprocessor.UnityCompiler
 {
@@ -15,7 +14,7 @@ namespace SwfPostprocessor.UnityCompiler
         public StringConstantPrinter(SwfFormat swf, Stream output)
         {
             var writer = new StreamWriter(output, new UTF8Encoding(false));
-            foreach (var abc in swf.Tags.Select(t => t.Body).OfType<DoAbc>().Select(d => d.Abc))
+            foreach (var abc in swf.AbcBlocks)
             {
                 foreach (var constant in abc.Strings.Skip(1))
                 {

@@ -3,9 +3,7 @@
  * beside the figure the control-flow graph computes, the graph's blocks and any coverage gaps.
  */
 using System;
-using System.Linq;
 using SwfLibrary;
-using SwfLibrary.Types.Tags;
 using SwfPostprocessor.UnityCompiler.cfg;
 using SwfPostprocessor.UnityCompiler.Disassembler;
 using SwfPostprocessor.UnityCompiler.Util;
@@ -16,7 +14,7 @@ namespace SwfPostprocessor.UnityPrintDisassembler
     {
         public void DisassembleSwf(SwfFormat swf)
         {
-            foreach (var abc in swf.Tags.Select(t => t.Body).OfType<DoAbc>().Select(d => d.Abc))
+            foreach (var abc in swf.AbcBlocks)
             {
                 foreach (var body in abc.MethodBodies)
                 {
