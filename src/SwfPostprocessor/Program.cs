@@ -35,9 +35,7 @@ namespace SwfPostprocessor
             var stopTime = DateTime.Now;
             var totalTime = stopTime - startTime;
 
-            // Seconds and Milliseconds are components, not totals, so a run of 75.2 seconds prints
-            // 15sec 200ms.
-            Console.WriteLine("Done : Total: {0}sec {1}ms", totalTime.Seconds, totalTime.Milliseconds);
+            Console.WriteLine("Done : Total: {0}sec {1}ms", (int)totalTime.TotalSeconds, totalTime.Milliseconds);
         }
 
         public static void InitUtils()

@@ -81,6 +81,22 @@ namespace SwfPostprocessor.Tests
         }
 
         [Fact]
+        public void BlockEndsBeforeALabelRightAfterAConditionalBranch()
+        {
+            Program.InitUtils();
+            // pushtrue; iffalse +0; label; pushbyte 1; returnvalue: the entry block ends on the branch.
+            var body = new MethodBodyInfo
+            {
+                Code = new byte[] {0x26, 0x12, 0x00, 0x00, 0x00, 0x24, 0x01, 0x48},
+                Exceptions = new List<ExceptionInfo>()
+            };
+            var entry = new ControlFlowGraph(new MethodBodyDisassembler().Disassemble(body, null)).EntryBlock;
+
+            Assert.Equal(1, entry.Length);
+            Assert.All(entry.Succs, succ => Assert.Equal(2, succ.StartIndex));
+        }
+
+        [Fact]
         public void StackDeltaCountsArgumentsAndUnknownOpcodesAreRefused()
         {
             Program.InitUtils();

@@ -134,6 +134,11 @@ namespace SwfPostprocessor.Tests
 
             Assert.Equal(new[] {"", "Main", "Helper", "run", "work", "trace", "Object", "count", "hello", "Main/run",
                                 "Helper/work", "Meta", "key", "value"}, File.ReadAllLines(path));
+
+            // Without -o the listing goes to the console and the movie is left as it was.
+            File.Copy(TestMovies.Movie, path, true);
+            TestMovies.Run("-cpr", path);
+            Assert.Equal(File.ReadAllBytes(TestMovies.Movie), File.ReadAllBytes(path));
         }
 
         [Fact]

@@ -87,9 +87,15 @@ namespace SwfPostprocessor.Configuration
             // The movie is parsed completely and the file closed before any output is opened, so a
             // mode may write over the same path.
             var input = File.Open(PathSwf, FileMode.Open, FileAccess.Read);
-            swf.Read(input);
-            input.Close();
-            input.Dispose();
+            try
+            {
+                swf.Read(input);
+            }
+            finally
+            {
+                input.Close();
+                input.Dispose();
+            }
             return swf;
         }
 

@@ -1,7 +1,8 @@
 /*
  * Constant-printing mode, chosen by -cpr. It reads the movie and has StringConstantPrinter write
- * to the output file, which is the input path itself when -o is absent.
+ * to the output file given by -o, or to the console when -o is absent.
  */
+using System;
 using System.Collections.Generic;
 using SwfLibrary;
 using SwfPostprocessor.UnityCompiler;
@@ -28,8 +29,11 @@ namespace SwfPostprocessor.Configuration
         {
             PrintStart("ConstantPrinter");
             var swf = OpenSwfFormat();
-            // Opened only after OpenSwfFormat has read and closed the input, so overwriting the
-            // input path cannot truncate it before it is read.
+            if (string.Empty == PathOutput)
+            {
+                new StringConstantPrinter(swf, Console.OpenStandardOutput());
+                return;
+            }
             var output = GetFileOutput();
             new StringConstantPrinter(swf, output);
             CloseFileOutput(output);

@@ -90,7 +90,7 @@ namespace SwfPostprocessor.UnityCompiler.cfg
                 {
                     Console.WriteLine("Coverage : ");
                     Console.WriteLine(MethodBodyUtil.GetMethodBodyName(_dmb));
-                    Console.WriteLine("missing {0} starting at index {1}", cur.StartIndex - highestIndex + 1, highestIndex);
+                    Console.WriteLine("missing {0} starting at index {1}", cur.StartIndex - highestIndex, highestIndex);
                     InstructionListPrinter.PrintFromTo(_dmb.InstructionListItems, _dmb.Abc,
                                                        highestIndex - 1, cur.StartIndex);
                     Console.WriteLine();
@@ -182,9 +182,9 @@ namespace SwfPostprocessor.UnityCompiler.cfg
             while (preds.Count > 0)
             {
                 var pred = preds.Pop();
-                // The label search starts one past the scan position so a block that begins with
-                // its own Label is not cut off at it.
-                var nextLabelIndex = FindNextLabelOpIndex(pred + 1);
+                // The label search starts one past the block's start so a block that begins with
+                // its own Label is not cut off at it; a resumed scan includes its own position.
+                var nextLabelIndex = FindNextLabelOpIndex(pred == block.StartIndex ? pred + 1 : pred);
                 // The branch search includes the scan position itself and gives -1 when nothing in
                 // the rest of the list ends a block.
                 var nextBranchIndex = FindNextBranchInstructionFor(pred);
