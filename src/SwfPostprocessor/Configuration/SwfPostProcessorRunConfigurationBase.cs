@@ -145,9 +145,9 @@ namespace SwfPostprocessor.Configuration
             fileOutput.Dispose();
         }
 
-        protected void PrintStart(string constantprinter)
+        protected void PrintStart(string modeName)
         {
-            Console.WriteLine("Starting : {0}", constantprinter);
+            Console.WriteLine("Starting : {0}", modeName);
         }
         #endregion
     }

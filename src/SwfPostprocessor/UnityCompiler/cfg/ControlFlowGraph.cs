@@ -176,18 +176,18 @@ namespace SwfPostprocessor.UnityCompiler.cfg
             // queue it again.
             _processedBlockList.Add(block);
 
-            var preds = new Stack<int>();
-            preds.Push(block.StartIndex);
+            var scanStarts = new Stack<int>();
+            scanStarts.Push(block.StartIndex);
 
-            while (preds.Count > 0)
+            while (scanStarts.Count > 0)
             {
-                var pred = preds.Pop();
+                var scanStart = scanStarts.Pop();
                 // The label search starts one past the block's start so a block that begins with
                 // its own Label is not cut off at it; a resumed scan includes its own position.
-                var nextLabelIndex = FindNextLabelOpIndex(pred == block.StartIndex ? pred + 1 : pred);
+                var nextLabelIndex = FindNextLabelOpIndex(scanStart == block.StartIndex ? scanStart + 1 : scanStart);
                 // The branch search includes the scan position itself and gives -1 when nothing in
                 // the rest of the list ends a block.
-                var nextBranchIndex = FindNextBranchInstructionFor(pred);
+                var nextBranchIndex = FindNextBranchInstructionFor(scanStart);
 
                 // A Label before the next branch starts a new block: this one falls through into
                 // it and ends on the item before the Label; e.g. start 3, Label at 8, branch at 12
@@ -214,7 +214,7 @@ namespace SwfPostprocessor.UnityCompiler.cfg
                 if (nextBranchIndex == -1)
                 {
                     Console.WriteLine("CFG might have an error; no label or branch / return found");
-                    InstructionListPrinter.PrintFromTo(_list, _abc, pred, _list.Count - 1);
+                    InstructionListPrinter.PrintFromTo(_list, _abc, scanStart, _list.Count - 1);
 
                     return;
                 }
@@ -260,7 +260,7 @@ namespace SwfPostprocessor.UnityCompiler.cfg
                 {
                     // A conditional branch or exception marker does not end the block: the scan
                     // resumes at the next item and a later pass of this loop decides the end.
-                    preds.Push(nextBranchIndex + 1);
+                    scanStarts.Push(nextBranchIndex + 1);
                 }
                 else
                 {
@@ -280,14 +280,14 @@ namespace SwfPostprocessor.UnityCompiler.cfg
 
                 // Each destination becomes a successor; if two switch cases share a label, that
                 // block gets an edge for each occurrence.
-                foreach (var destinationIndex in destinationIndices.Select(cur => GetBlockAt(cur)))
+                foreach (var destinationBlock in destinationIndices.Select(cur => GetBlockAt(cur)))
                 {
-                    destinationIndex.Preds.Add(block);
-                    block.Succs.Add(destinationIndex);
+                    destinationBlock.Preds.Add(block);
+                    block.Succs.Add(destinationBlock);
 
-                    if (!_processedBlockList.Contains(destinationIndex))
+                    if (!_processedBlockList.Contains(destinationBlock))
                     {
-                        _queue.Push(destinationIndex);
+                        _queue.Push(destinationBlock);
                     }
                 }
             }
