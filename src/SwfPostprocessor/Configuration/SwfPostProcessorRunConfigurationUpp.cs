@@ -20,7 +20,7 @@ namespace SwfPostprocessor.Configuration
         /// <summary>
         /// Without a -c flag this keeps the enum's default value.
         /// </summary>
-        public SwfLibrary.Types.Header.SwfCompression Compression;
+        public SwfCompression Compression;
 
         public SwfPostProcessorRunConfigurationUpp()
         {

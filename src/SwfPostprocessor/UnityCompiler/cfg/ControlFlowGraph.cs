@@ -68,9 +68,8 @@ namespace SwfPostprocessor.UnityCompiler.cfg
 
             if (block == null)
             {
-                var newBlock = new BasicBlock(index);
-                _indexedBasicBlocks[index] = newBlock;
-                block = newBlock;
+                block = new BasicBlock(index);
+                _indexedBasicBlocks[index] = block;
             }
 
             return block;
